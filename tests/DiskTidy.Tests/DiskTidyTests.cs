@@ -36,10 +36,14 @@ namespace CDriveCleaner.Tests
                 File.WriteAllBytes(Path.Combine(outside, "c.dmp"), new byte[1000]);
                 Process.Start("ln", "-s " + outside + " " + Path.Combine(dumps, "link")).WaitForExit();
 
-                CleanupCandidate crash = Scanner.ScanCleanupCandidates().Single(candidate => candidate.Key == "crash_dumps");
+                List<CleanupCandidate> candidates = Scanner.ScanCleanupCandidates();
+                CleanupCandidate crash = candidates.Single(candidate => candidate.Key == "crash_dumps");
 
                 Assert.Equal(350, crash.Size);
                 Assert.Equal(2, crash.Files);
+                // The test command puts TMPDIR at LocalAppData/Temp, as on Windows, so the temp
+                // folder, given with a trailing separator, must be scanned once.
+                Assert.Single(candidates.Single(candidate => candidate.Key == "user_temp").Paths);
             }
             finally
             {
